@@ -4,6 +4,7 @@ namespace WpfApplication2
     /// Values are powers of two, so destinations can be combined as bit flags; None is 0. Members
     /// without Description have no display text.
     /// </summary>
+    [System.Flags]
     public enum TypeToDestination
     {
         None = 0,
