@@ -7,6 +7,8 @@ namespace WpfApplication2 {
     using System.Runtime.InteropServices;
     using System.Text;
 
+    using Microsoft.Win32;
+
     /// <summary>
     /// Обмен с прибором по протоколу Овен через последовательный порт.
     /// Кадр: '#', каждый байт пакета двумя символами ('G' + старшая тетрада, 'G' + младшая), '\r'.
@@ -20,6 +22,9 @@ namespace WpfApplication2 {
         private static readonly Encoding Win1251 = Encoding.GetEncoding(1251);
         private SerialPort port;
 
+        /// <summary>Возникает после успешной записи команды "Aply".</summary>
+        public event EventHandler AplyWrited;
+
         public string PortName { get; set; }
         public int BaudRate { get; set; }
         public int DataBits { get; set; }
@@ -27,6 +32,10 @@ namespace WpfApplication2 {
         public StopBits StopBits { get; set; }
         public int AddressDevice { get; set; }
 
+        /// <summary>
+        /// Настройки порта по умолчанию заменяются сохраненными в реестре (значение PortSetting),
+        /// которые переносятся и в параметры порта общей таблицы.
+        /// </summary>
         public Device(Parameters parameters) {
             PortName = "COM1";
             BaudRate = 9600;
@@ -34,6 +43,26 @@ namespace WpfApplication2 {
             Parity = Parity.None;
             StopBits = StopBits.One;
             AddressDevice = 1;
+
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\Jalmenex\Configurator SMI2")) {
+                var data = key == null ? null : key.GetValue("PortSetting") as byte[];
+                if (data == null) {
+                    return;
+                }
+
+                using (var stream = new MemoryStream(data)) {
+                    foreach (Parameter saved in Parameters.LoadBinaryData(stream)) {
+                        parameters[saved.Name].Value = saved.Value;
+                    }
+                }
+            }
+
+            PortName = parameters["_port"].Value;
+            BaudRate = Int32.Parse(parameters["_bps"].Value);
+            DataBits = Int32.Parse(parameters["_len"].Value);
+            Parity = (Parity)Enum.Parse(typeof(Parity), parameters["_prty"].Value);
+            StopBits = (StopBits)Enum.Parse(typeof(StopBits), parameters["_sbit"].Value);
+            AddressDevice = Int32.Parse(parameters["_addr"].Value);
         }
 
         public static string[] ScanPort() {
@@ -84,6 +113,9 @@ namespace WpfApplication2 {
                 return false;
             }
 
+            if (string.Equals(parameter.Name, "Aply", StringComparison.OrdinalIgnoreCase) && AplyWrited != null) {
+                AplyWrited(this, EventArgs.Empty);
+            }
             return true;
         }
 

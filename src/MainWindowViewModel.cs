@@ -122,6 +122,7 @@ namespace WpfApplication2
             // The device shares this parameter list, so values it reads land in the same Parameter
             // objects the pages display.
             this.Device = new Device(this.ParameterList);
+            this.Device.AplyWrited += this.OnAplyWrited;
             // These wrap "dev" and "ver" only so that they are disposed in Dispose; they are not
             // shown on any page.
             this.hiddenParameters = new List<ParameterViewModel>()
@@ -338,7 +339,8 @@ namespace WpfApplication2
             Application.Current.Dispatcher.BeginInvoke(new Forms.MethodInvoker(() =>
             {
                 // Each row pairs a parameter with its underscore-prefixed counterpart; column 0 is
-                // copied into column 1.
+                // copied into column 1. bPS and PrtY number their members otherwise than _bps and
+                // _prty, so an enum value is carried over by member name where the types differ.
                 Parameter[,] copyParameters =
                     {
                         { this.ParameterList["bps"],  this.ParameterList["_bps"] },
@@ -354,9 +356,17 @@ namespace WpfApplication2
                     // Only rows whose values differ are copied, and the device write happens only
                     // if at least one row changed; for example, if only "Addr" differs, one value
                     // is copied and the port settings are written once.
-                    if (!string.Equals(copyParameters[i, 0].Value, copyParameters[i, 1].Value, StringComparison.Ordinal))
+                    string value = copyParameters[i, 0].Value;
+                    Type portType = copyParameters[i, 1].TypeParameter;
+                    if (copyParameters[i, 0].TypeParameter != portType && portType.IsEnum && !string.IsNullOrEmpty(value))
                     {
-                        copyParameters[i, 1].Value = copyParameters[i, 0].Value;
+                        string name = Enum.GetName(copyParameters[i, 0].TypeParameter, Int32.Parse(value));
+                        value = Enum.Format(portType, Enum.Parse(portType, name), "d");
+                    }
+
+                    if (!string.Equals(value, copyParameters[i, 1].Value, StringComparison.Ordinal))
+                    {
+                        copyParameters[i, 1].Value = value;
                         isWriteParameter = true;
                     }
                 }

@@ -98,6 +98,20 @@ namespace WpfApplication2.Tests
         }
 
         [Fact]
+        public void WritingAplyRaisesAplyWrited()
+        {
+            int raised = 0;
+            using (var device = Open())
+            {
+                device.AplyWrited += (sender, e) => raised++;
+                Assert.True(device.WriteParameter(ParameterTableTests.Find("Addr")));
+                Assert.Equal(0, raised);
+                Assert.True(device.WriteParameter(ParameterTableTests.Find("Aply")));
+            }
+            Assert.Equal(1, raised);
+        }
+
+        [Fact]
         public void PortThatDoesNotExistThrowsInvalidOperation()
         {
             var device = new Device(null) { PortName = "/dev/no-such-port" };
