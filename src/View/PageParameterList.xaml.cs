@@ -1,4 +1,3 @@
-using System.Windows;
 using System.Windows.Controls;
 
 namespace WpfApplication2
@@ -18,14 +17,12 @@ namespace WpfApplication2
         }
 
         /// <summary>
-        /// Окно портрета закрывается, когда фокус уходит из него.
+        /// Портрет открывается с StaysOpen = true, чтобы его не закрыл щелчок, которым он открыт;
+        /// после открытия он закрывается щелчком вне его.
         /// </summary>
-        private void OnIndicatorLostFocus(object sender, RoutedEventArgs e)
+        private void OnPopupOpened(object sender, System.EventArgs e)
         {
-            if (!popup.Child.IsKeyboardFocusWithin)
-            {
-                popup.IsOpen = false;
-            }
+            popup.StaysOpen = false;
         }
     }
 }
