@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Windows.Controls;
+using System.Windows.Data;
 
 namespace WpfApplication2
 {
@@ -13,6 +14,18 @@ namespace WpfApplication2
 
         public override ValidationResult Validate(object value, CultureInfo cultureInfo)
         {
+            // Границы в шаблоне строки привязаны без уведомлений об изменении: после смены протокола
+            // (OnProtocolChanged) модель пересчитывает их при чтении MinValue, поэтому привязки
+            // перечитываются здесь, минимум первым. Непривязанные аргументы читаются как есть.
+            foreach (var property in new[] { ParameterFrameworkElement.MinValueProperty, ParameterFrameworkElement.MaxValueProperty })
+            {
+                var binding = BindingOperations.GetBindingExpression(ParameterArguments, property);
+                if (binding != null)
+                {
+                    binding.UpdateTarget();
+                }
+            }
+
             Type type = ParameterArguments.TypeParameter;
             object min = null, max = null;
             try

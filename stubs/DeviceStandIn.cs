@@ -1,8 +1,9 @@
 // Stand-in for the display device (not the real device): a console program run under Mono that
-// opens the far end of the serial line and answers Owen frames addressed to it. It keeps the bytes
-// written to each name hash and answers reads from them, answers its own dEv and vEr, echoes
-// writes, answers an unknown hash with the N.err error and stays silent for another address.
-// Usage: mono DeviceStandIn.exe PORT [ADDRESS]
+// opens the far end of the serial line and answers Owen frames addressed to it, as one device at each
+// address given (8-bit framing up to 255, 11-bit above). Each device keeps the bytes written to each
+// name hash and answers reads from them, answers its own dEv, vEr and StAt (0, no errors), echoes
+// writes, answers an unknown hash with the N.err error; another address gets no answer.
+// Usage: mono DeviceStandIn.exe PORT [ADDRESS...]
 using System;
 using System.Collections.Generic;
 using System.IO.Ports;
@@ -56,16 +57,18 @@ static class DeviceStandIn
 
     static void Main(string[] args)
     {
-        int address = args.Length > 1 ? int.Parse(args[1]) : 1;
-        var values = new Dictionary<ushort, byte[]>
-        {
-            { Hash("dEv"), Text("IND4") },
-            { Hash("vEr"), Text("1.00") }
-        };
+        var devices = new Dictionary<int, Dictionary<ushort, byte[]>>();
+        for (int i = 1; i < Math.Max(args.Length, 2); i++)
+            devices[i < args.Length ? int.Parse(args[i]) : 1] = new Dictionary<ushort, byte[]>
+            {
+                { Hash("dEv"), Text("IND4") },
+                { Hash("vEr"), Text("1.00") },
+                { Hash("StAt"), new byte[] { 0 } }
+            };
 
         var port = new SerialPort(args[0], 9600, Parity.None, 8, StopBits.One);
         port.Open();
-        Console.WriteLine("device stand-in: address {0} on {1}", address, args[0]);
+        Console.WriteLine("device stand-in: addresses {0} on {1}", string.Join(", ", devices.Keys), args[0]);
         while (true)
         {
             while (port.ReadChar() != '#') { }
@@ -78,8 +81,12 @@ static class DeviceStandIn
             for (int i = 0; i < bytes.Count - 2; i++) crc = Step(crc, bytes[i], 8);
             if (crc != (bytes[bytes.Count - 2] << 8 | bytes[bytes.Count - 1])) continue;
 
-            int to = address > 255 ? bytes[0] << 3 | bytes[1] >> 5 : bytes[0];
-            if (to != address || (address <= 255 && (bytes[1] & 0xE0) != 0)) continue;
+            int to = -1;
+            foreach (int address in devices.Keys)
+                if (address > 255 ? (bytes[0] << 3 | bytes[1] >> 5) == address : bytes[0] == address && (bytes[1] & 0xE0) == 0)
+                    to = address;
+            if (to < 0) continue;
+            var values = devices[to];
 
             ushort hash = (ushort)(bytes[2] << 8 | bytes[3]);
             var head = bytes.GetRange(0, 2);

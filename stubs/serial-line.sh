@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Stand-in for the serial line and the device: socat joins two pseudo-terminals, the device
-# stand-in (DeviceStandIn.cs, under Mono) answers on one end, and the given command runs with the
-# other end's path in OWEN_PORT and ptyshim.c preloaded. What it started is stopped by PID.
+# stand-in (DeviceStandIn.cs, under Mono) answers at addresses 1 and 300 on one end, and the given
+# command runs with the other end's path in OWEN_PORT and ptyshim.c preloaded. What it started is stopped by PID.
 # Usage: stubs/serial-line.sh COMMAND [ARGS...]
 set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
@@ -19,7 +19,7 @@ for _ in $(seq 50); do
     [ -e "$work/device" ] && [ -e "$work/pc" ] && break
     sleep 0.1
 done
-LD_PRELOAD="$work/ptyshim.so" mono "$work/DeviceStandIn.exe" "$work/device" 1 &
+LD_PRELOAD="$work/ptyshim.so" mono "$work/DeviceStandIn.exe" "$work/device" 1 300 &
 pids+=($!)
 sleep 1
 

@@ -5,7 +5,7 @@ namespace WpfApplication2.Tests
 {
     /// <summary>
     /// The exchange through the stand-ins: run under stubs/serial-line.sh, which puts the line's
-    /// end in OWEN_PORT and answers as the device at address 1.
+    /// end in OWEN_PORT and answers as the device at addresses 1 and 300.
     /// </summary>
     public class DeviceTests
     {
@@ -27,6 +27,17 @@ namespace WpfApplication2.Tests
             }
             Assert.Equal("IND4", dev.Value);
             Assert.Null(dev.Error);
+        }
+
+        [Fact]
+        public void ReadsTheDeviceNameAtAnElevenBitAddress()
+        {
+            var dev = ParameterTableTests.Find("dEv");
+            using (var device = Open(300))
+            {
+                Assert.True(device.ReadParameter(dev));
+            }
+            Assert.Equal("IND4", dev.Value);
         }
 
         [Theory]
