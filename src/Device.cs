@@ -57,6 +57,13 @@ namespace WpfApplication2 {
                 }
             }
 
+            SetPortSetting(parameters);
+        }
+
+        /// <summary>
+        /// Переносит настройки порта из параметров _port, _bps, _len, _prty, _sbit и _addr.
+        /// </summary>
+        internal void SetPortSetting(Parameters parameters) {
             PortName = parameters["_port"].Value;
             BaudRate = Int32.Parse(parameters["_bps"].Value);
             DataBits = Int32.Parse(parameters["_len"].Value);

@@ -67,12 +67,7 @@ namespace WpfApplication2 {
         /// </summary>
         internal static bool SetParametersToDevice(MainWindowViewModel mainViewModel, IList parameters) {
             try {
-                mainViewModel.Device.PortName = mainViewModel.ParameterList["_port"].Value;
-                mainViewModel.Device.BaudRate = Int32.Parse(mainViewModel.ParameterList["_bps"].Value);
-                mainViewModel.Device.DataBits = Int32.Parse(mainViewModel.ParameterList["_len"].Value);
-                mainViewModel.Device.Parity = (Parity)Enum.Parse(typeof(Parity), mainViewModel.ParameterList["_prty"].Value);
-                mainViewModel.Device.StopBits = (StopBits)Enum.Parse(typeof(StopBits), mainViewModel.ParameterList["_sbit"].Value);
-                mainViewModel.Device.AddressDevice = Int32.Parse(mainViewModel.ParameterList["_addr"].Value);
+                mainViewModel.Device.SetPortSetting(mainViewModel.ParameterList);
 
                 // The list is stored as the bytes of its XML serialization under the current
                 // user's key, not as separate registry values.

@@ -58,8 +58,9 @@ static class DeviceStandIn
     static void Main(string[] args)
     {
         var devices = new Dictionary<int, Dictionary<ushort, byte[]>>();
-        for (int i = 1; i < Math.Max(args.Length, 2); i++)
-            devices[i < args.Length ? int.Parse(args[i]) : 1] = new Dictionary<ushort, byte[]>
+        string[] addresses = args.Length > 1 ? args : new[] { args[0], "1" };
+        for (int i = 1; i < addresses.Length; i++)
+            devices[int.Parse(addresses[i])] = new Dictionary<ushort, byte[]>
             {
                 { Hash("dEv"), Text("IND4") },
                 { Hash("vEr"), Text("1.00") },
