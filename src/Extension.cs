@@ -16,10 +16,10 @@ namespace WpfApplication2
 
             var val = System.Convert.ChangeType(
                 type == typeof(float) || type == typeof(double) 
-                                ? value.ToString().Replace('.', ',')
+                                ? value.ToString().Replace(',', '.')
                                 : value,
                 type,
-                CultureInfo.CurrentCulture);
+                CultureInfo.InvariantCulture);
 
             var compareVal = val as System.IComparable;
             if (compareVal != null)

@@ -26,6 +26,7 @@ namespace WpfApplication2
             // deleted once WPF has copied it.
             Bitmap bitmap = icon.ToBitmap();
             IntPtr hBitmap = bitmap.GetHbitmap();
+            bitmap.Dispose();
 
             ImageSource wpfBitmap = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
             // If DeleteObject fails, a Win32Exception carrying the last error is thrown instead of

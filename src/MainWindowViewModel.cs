@@ -490,6 +490,8 @@ namespace WpfApplication2
             // reset after the loop.
             this.IsModified = false;
             this.IsNewDocument = true;
+            this.FileDocument = null;
+            this.UpdateTitleWindow();
         }
 
         /// <summary>
@@ -697,11 +699,12 @@ namespace WpfApplication2
 
             // While the check runs, any message sent through progressInc (the Transaction
             // exception path) is shown at once and suppresses the summary.
-            this.progressInc = (bool isIncrement, string img, string title, string description) =>
+            StateAsyncOperation checkInc = (bool isIncrement, string img, string title, string description) =>
             {
                 MessageBoxEx.Show(title, Properties.Resources.AppTitle, MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 isError = true;
             };
+            this.progressInc = checkInc;
 
             AsyncCallback asyncCallback = (IAsyncResult ar) =>
             {
@@ -710,8 +713,9 @@ namespace WpfApplication2
                 action.EndInvoke(ar);
                 ar.AsyncWaitHandle.Close();
 
-                // Cleared so that later callbacks do not use this operation's handler.
-                this.progressInc = null;
+                // Cleared so that later callbacks do not use this operation's handler; a read or
+                // write started meanwhile keeps its own.
+                System.Threading.Interlocked.CompareExchange(ref this.progressInc, null, checkInc);
 
                 if (isError)
                 {
@@ -958,10 +962,10 @@ namespace WpfApplication2
                         this.Device.ClosePort();
                     }
                 }
-                catch (InvalidOperationException exception)
+                catch (Exception exception)
                 {
-                    // Only InvalidOperationException is caught and shown; other exceptions
-                    // propagate to EndInvoke in the callback.
+                    // Every failure of the exchange is shown here: an exception that reached
+                    // EndInvoke in the callback on a pool thread would end the program.
                     if (this.progressInc != null)
                     {
                         Application.Current.Dispatcher.Invoke(

@@ -380,6 +380,8 @@ namespace WpfApplication2
                     // Other types without a list use the inline text box.
                     if (parameter.TypeParameter == typeof(TypeChar4))
                     {
+                        // Closing first detaches the handlers of a parameter still open in it.
+                        this.popup.IsOpen = false;
                         this.popup.PlacementTarget = element;
                         this.popup.StaysOpen = true;
                         this.popup.IsOpen = true;

@@ -108,6 +108,11 @@ namespace WpfApplication2
         {
             get
             {
+                if (this.parameter.IsRecalculateRange)
+                {
+                    this.CalculateRange();
+                }
+
                 return this.maxValue;
             }
         }
@@ -127,8 +132,7 @@ namespace WpfApplication2
             {
                 // The range is recomputed lazily here because another parameter (see
                 // OnProtocolChanged) can change this parameter's MinValue and MaxValue and set
-                // IsRecalculateRange. Only MinValue checks the flag, so MaxValue gives the new
-                // bound only after MinValue has been read.
+                // IsRecalculateRange. MaxValue checks the flag too.
                 if (this.parameter.IsRecalculateRange)
                 {
                     this.CalculateRange();
@@ -257,8 +261,8 @@ namespace WpfApplication2
                 }
 
                 // Float and double values are stored with a comma decimal separator, so "1.5" is
-                // saved as "1,5". Extension.Validate and CalculateRange parse with the current
-                // culture, which suggests a culture whose decimal separator is a comma.
+                // saved as "1,5". Extension.Validate reads either separator; CalculateRange parses
+                // with the current culture.
                 this.parameter.Value = 
                     this.TypeParameter == typeof(float) || this.TypeParameter == typeof(double) 
                     ? value.Replace('.',',') 
@@ -377,6 +381,10 @@ namespace WpfApplication2
                 if (!res.IsValid)
                 {
                     addr.ErrorUser = Properties.Resources.String8;
+                }
+                else
+                {
+                    addr.ErrorUser = null;
                 }
                 // This makes the address view model re-read its bounds the next time MinValue is
                 // read.

@@ -87,6 +87,8 @@ namespace WpfApplication2 {
                 MessageBoxEx.Show(ex.Message, Properties.Resources.AppTitle, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
             } catch (ArgumentException ex) {
                 MessageBoxEx.Show(ex.Message, Properties.Resources.AppTitle, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+            } catch (InvalidOperationException ex) {
+                MessageBoxEx.Show(ex.Message, Properties.Resources.AppTitle, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
             }
             return false;
         }

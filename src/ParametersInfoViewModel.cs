@@ -79,7 +79,7 @@ namespace WpfApplication2 {
                 bitmapImage.Stretch = Stretch.None;
                 BitmapImage uriSource = new BitmapImage();
                 uriSource.BeginInit();
-                uriSource.UriSource = new Uri(@"pack://application:,,/../Resources/Ok.png", UriKind.RelativeOrAbsolute);
+                uriSource.UriSource = new Uri(@"pack://application:,,,/Resources/Ok.png", UriKind.RelativeOrAbsolute);
                 uriSource.EndInit();
                 bitmapImage.Source = uriSource;
             }

@@ -29,7 +29,7 @@ namespace WpfApplication2
                         int fullYear = 0, j = 0;
                         while (offset < data.Length)
                         {
-                            fullYear += data[offset++] + j*0x100; j++;
+                            fullYear += data[offset++] << (j*8); j++;
                         }
 
                         timeData[start] = fullYear;
@@ -61,9 +61,12 @@ namespace WpfApplication2
             try
             {
                 DateTime time;
-                // A failed parse is not reported; the default DateTime is encoded and true is
-                // still returned.
-                DateTime.TryParse(value, out time);
+                // Text that is not a date is not encoded.
+                if (!DateTime.TryParse(value, out time))
+                {
+                    return false;
+                }
+
                 data[0] = 0x61;
                 data[1] = (byte) time.Second;
                 data[2] = (byte) time.Minute;

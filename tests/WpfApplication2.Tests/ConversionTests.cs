@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace WpfApplication2.Tests
@@ -19,12 +21,38 @@ namespace WpfApplication2.Tests
         }
 
         [Fact]
+        public void ValidateReadsAFractionInAPointCulture()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = CultureInfo.GetCultureInfo("en-US");
+            try
+            {
+                typeof(float).Validate("1.5", 0f, 10f);
+                typeof(float).Validate("1,5", 0f, 10f);
+                Assert.Throws<OverflowException>(() => typeof(float).Validate("10.5", 0f, 10f));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void RealTimeRoundTrip()
         {
             var data = new byte[7];
             Assert.True(new TypeRealTime().ConvertToData(new DateTime(2015, 3, 4, 5, 6, 7).ToString(), ref data));
             Assert.Equal(new byte[] { 0x61, 7, 6, 5, 4, 3, 15 }, data);
             Assert.Equal(new DateTime(2015, 3, 4, 5, 6, 7).ToString(), new TypeRealTime().ConvertFromData(data));
+        }
+
+        [Fact]
+        public void RealTimeReadsAWideYearAndRejectsBadText()
+        {
+            var data = new byte[7];
+            Assert.Equal(new DateTime(2024, 1, 2).ToString(), new TypeRealTime().ConvertFromData(new byte[] { 0x61, 0, 0, 0, 2, 1, 24, 0 }));
+            Assert.Equal(new DateTime(2256, 1, 2).ToString(), new TypeRealTime().ConvertFromData(new byte[] { 0x61, 0, 0, 0, 2, 1, 0, 1 }));
+            Assert.False(new TypeRealTime().ConvertToData("не дата", ref data));
         }
 
         [Fact]
