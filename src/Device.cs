@@ -178,7 +178,7 @@ namespace WpfApplication2 {
                 }
                 text = port.ReadTo("\r");
             } catch (TimeoutException) {
-                parameter.Error = Properties.Resources.String7;
+                parameter.Error = Properties.Resources.ErrorNoAnswer;
                 return false;
             }
 

@@ -306,9 +306,9 @@ namespace WpfApplication2
                     c3.ViewModel.ShowParameterList(plVariable, true);
                     this.treeViewItems = new ObservableCollection<TreeViewItemEx>(new TreeViewItemEx[]
                                              {
-                                                new TreeViewItemEx(Properties.Resources.String1, c1, Properties.Resources.String2, @"../Resources/port32.png", "сетевые параметры", plNet),
-                                                new TreeViewItemEx(Properties.Resources.String3, c2, Properties.Resources.String4, @"../Resources/edit.png", "основные параметры", plWorker),
-                                                new TreeViewItemEx(Properties.Resources.String5, c3, Properties.Resources.String6, @"../Resources/indicator.png", "параметры переменной", plVariable) 
+                                                new TreeViewItemEx(Properties.Resources.TitleNetPage, c1, Properties.Resources.DescriptionNetPage, @"../Resources/port32.png", "сетевые параметры", plNet),
+                                                new TreeViewItemEx(Properties.Resources.TitleWorkerPage, c2, Properties.Resources.DescriptionWorkerPage, @"../Resources/edit.png", "основные параметры", plWorker),
+                                                new TreeViewItemEx(Properties.Resources.TitleVariablePage, c3, Properties.Resources.DescriptionVariablePage, @"../Resources/indicator.png", "параметры переменной", plVariable) 
                                              });
 
                     // Every tree item shares the window's read and write commands; the parameter
@@ -566,7 +566,7 @@ namespace WpfApplication2
                 return true;
             }
 
-            MessageBoxResult result = MessageBoxEx.Show(Properties.Resources.String9, 
+            MessageBoxResult result = MessageBoxEx.Show(Properties.Resources.QuestionSaveChanges, 
                                       Properties.Resources.AppTitle, 
                                       canceled ? MessageBoxButton.YesNoCancel : MessageBoxButton.YesNo, 
                                       MessageBoxImage.Asterisk);
@@ -602,8 +602,8 @@ namespace WpfApplication2
                 var saveFileDialog = new Forms.SaveFileDialog();
                 saveFileDialog.FileName = "Безымянный";
                 saveFileDialog.Filter =
-                    Properties.Resources.String10 + " (*.smi2)|*.smi2";
-                saveFileDialog.Title = Properties.Resources.String11;
+                    Properties.Resources.FilterConfigurationFiles + " (*.smi2)|*.smi2";
+                saveFileDialog.Title = Properties.Resources.TitleSaveConfigurationAs;
 
                 saveFileDialog.FilterIndex = 1;
                 Forms.DialogResult result = saveFileDialog.ShowDialog();
@@ -784,9 +784,9 @@ namespace WpfApplication2
                         Properties.Resources.ImageExclamation,
                         "Ошибка чтения параметра " + parameter.Name,
                         parameter.Error);
-                    // Only the error that equals String7 counts toward the stop condition; other
+                    // Only the error that equals ErrorNoAnswer counts toward the stop condition; other
                     // errors just log and continue.
-                    if (!string.Equals(parameter.Error, Properties.Resources.String7, StringComparison.Ordinal))
+                    if (!string.Equals(parameter.Error, Properties.Resources.ErrorNoAnswer, StringComparison.Ordinal))
                     {
                         continue;
                     }
@@ -842,13 +842,13 @@ namespace WpfApplication2
                         Properties.Resources.ImageExclamation,
                         "Ошибка записи параметра " + parameter.Name,
                         parameter.Error);
-                    if (!string.Equals(parameter.Error, Properties.Resources.String7, StringComparison.Ordinal))
+                    if (!string.Equals(parameter.Error, Properties.Resources.ErrorNoAnswer, StringComparison.Ordinal))
                     {
                         continue;
                     }
 
                     diagnostic++;
-                    // As in reading, three String7 errors in the batch end the write early.
+                    // As in reading, three ErrorNoAnswer errors in the batch end the write early.
                     if (diagnostic < 3)
                     {
                         continue;

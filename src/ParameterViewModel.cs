@@ -380,7 +380,7 @@ namespace WpfApplication2
                 var res = new ParameterRule {ParameterArguments = new ParameterFrameworkElement(addr.TypeParameter, addr.MinValue, addr.MaxValue)}.Validate(addr.Value, System.Globalization.CultureInfo.CurrentCulture);
                 if (!res.IsValid)
                 {
-                    addr.ErrorUser = Properties.Resources.String8;
+                    addr.ErrorUser = Properties.Resources.ErrorAddressOutOfRange;
                 }
                 else
                 {

@@ -27,69 +27,69 @@ namespace WpfApplication2.Properties {
             }
         }
 
-        internal static string String1 {
+        internal static string TitleNetPage {
             get {
-                return ResourceManager.GetString("String1");
+                return ResourceManager.GetString("TitleNetPage");
             }
         }
 
-        internal static string String2 {
+        internal static string DescriptionNetPage {
             get {
-                return ResourceManager.GetString("String2");
+                return ResourceManager.GetString("DescriptionNetPage");
             }
         }
 
-        internal static string String3 {
+        internal static string TitleWorkerPage {
             get {
-                return ResourceManager.GetString("String3");
+                return ResourceManager.GetString("TitleWorkerPage");
             }
         }
 
-        internal static string String4 {
+        internal static string DescriptionWorkerPage {
             get {
-                return ResourceManager.GetString("String4");
+                return ResourceManager.GetString("DescriptionWorkerPage");
             }
         }
 
-        internal static string String5 {
+        internal static string TitleVariablePage {
             get {
-                return ResourceManager.GetString("String5");
+                return ResourceManager.GetString("TitleVariablePage");
             }
         }
 
-        internal static string String6 {
+        internal static string DescriptionVariablePage {
             get {
-                return ResourceManager.GetString("String6");
+                return ResourceManager.GetString("DescriptionVariablePage");
             }
         }
 
-        internal static string String7 {
+        internal static string ErrorNoAnswer {
             get {
-                return ResourceManager.GetString("String7");
+                return ResourceManager.GetString("ErrorNoAnswer");
             }
         }
 
-        internal static string String8 {
+        internal static string ErrorAddressOutOfRange {
             get {
-                return ResourceManager.GetString("String8");
+                return ResourceManager.GetString("ErrorAddressOutOfRange");
             }
         }
 
-        internal static string String9 {
+        internal static string QuestionSaveChanges {
             get {
-                return ResourceManager.GetString("String9");
+                return ResourceManager.GetString("QuestionSaveChanges");
             }
         }
 
-        internal static string String10 {
+        internal static string FilterConfigurationFiles {
             get {
-                return ResourceManager.GetString("String10");
+                return ResourceManager.GetString("FilterConfigurationFiles");
             }
         }
 
-        internal static string String11 {
+        internal static string TitleSaveConfigurationAs {
             get {
-                return ResourceManager.GetString("String11");
+                return ResourceManager.GetString("TitleSaveConfigurationAs");
             }
         }
 

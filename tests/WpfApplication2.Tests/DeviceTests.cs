@@ -93,7 +93,7 @@ namespace WpfApplication2.Tests
             {
                 Assert.False(device.ReadParameter(dev));
             }
-            Assert.Equal(Properties.Resources.String7, dev.Error);
+            Assert.Equal(Properties.Resources.ErrorNoAnswer, dev.Error);
             Assert.Null(dev.Value);
         }
 
