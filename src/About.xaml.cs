@@ -188,7 +188,7 @@ namespace WpfApplication2
             this.Version = string.Format("Версия {0}.{1} build {2}", versions[0], versions[1], versions[3]);
             this.Copyright = AssemblyCopyright;
             this.Description = AssemblyDescription;
-            this.image1.Source = System.Drawing.Icon.ExtractAssociatedIcon(System.Windows.Forms.Application.ExecutablePath).ToImageSource();
+            this.imageIcon.Source = System.Drawing.Icon.ExtractAssociatedIcon(System.Windows.Forms.Application.ExecutablePath).ToImageSource();
         }
         
         public About(Window parent)

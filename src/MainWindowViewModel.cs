@@ -257,7 +257,7 @@ namespace WpfApplication2
         private bool IsNewDocument { get; set; }
         #endregion
 
-        #region MyRegion
+        #region Navigation
         /// <summary>
         /// Gets кнопки панели быстрого доступа.
         /// </summary>
@@ -295,20 +295,20 @@ namespace WpfApplication2
             {
                 if (this.treeViewItems == null)
                 {
-                    PageParameterList c1 = new PageParameterList();
+                    PageParameterList pageNet = new PageParameterList();
                     IEnumerable<Parameter> plNet = this.ParameterList.GetNetParameters();
-                    c1.ViewModel.ShowParameterList(plNet, true);
-                    PageParameterList c2 = new PageParameterList();
+                    pageNet.ViewModel.ShowParameterList(plNet, true);
+                    PageParameterList pageWorker = new PageParameterList();
                     IEnumerable<Parameter> plWorker = this.ParameterList.GetWorkerParameters();
-                    c2.ViewModel.ShowParameterList(plWorker, true);
-                    PageParameterList c3 = new PageParameterList();
+                    pageWorker.ViewModel.ShowParameterList(plWorker, true);
+                    PageParameterList pageVariable = new PageParameterList();
                     IEnumerable<Parameter> plVariable = this.ParameterList.GetVariableParameters();
-                    c3.ViewModel.ShowParameterList(plVariable, true);
+                    pageVariable.ViewModel.ShowParameterList(plVariable, true);
                     this.treeViewItems = new ObservableCollection<TreeViewItemEx>(new TreeViewItemEx[]
                                              {
-                                                new TreeViewItemEx(Properties.Resources.TitleNetPage, c1, Properties.Resources.DescriptionNetPage, @"../Resources/port32.png", "сетевые параметры", plNet),
-                                                new TreeViewItemEx(Properties.Resources.TitleWorkerPage, c2, Properties.Resources.DescriptionWorkerPage, @"../Resources/edit.png", "основные параметры", plWorker),
-                                                new TreeViewItemEx(Properties.Resources.TitleVariablePage, c3, Properties.Resources.DescriptionVariablePage, @"../Resources/indicator.png", "параметры переменной", plVariable) 
+                                                new TreeViewItemEx(Properties.Resources.TitleNetPage, pageNet, Properties.Resources.DescriptionNetPage, @"../Resources/port32.png", "сетевые параметры", plNet),
+                                                new TreeViewItemEx(Properties.Resources.TitleWorkerPage, pageWorker, Properties.Resources.DescriptionWorkerPage, @"../Resources/edit.png", "основные параметры", plWorker),
+                                                new TreeViewItemEx(Properties.Resources.TitleVariablePage, pageVariable, Properties.Resources.DescriptionVariablePage, @"../Resources/indicator.png", "параметры переменной", plVariable) 
                                              });
 
                     // Every tree item shares the window's read and write commands; the parameter
@@ -762,10 +762,10 @@ namespace WpfApplication2
             // Write-only parameters are skipped; the filter is lazy and is evaluated later when
             // the list is copied.
             IEnumerable<Parameter> parameters = ((IEnumerable<Parameter>)param).Where(item => !item.IsWriteOnly);
-            ReadWriteOperation method = (IEnumerable<Parameter> parameters2) =>
+            ReadWriteOperation method = (IEnumerable<Parameter> processingParameters) =>
             {
                 int diagnostic = 0;
-                foreach (Parameter parameter in parameters2)
+                foreach (Parameter parameter in processingParameters)
                 {
                     if (this.Device.ReadParameter(parameter))
                     {
@@ -820,10 +820,10 @@ namespace WpfApplication2
         {
             // Read-only parameters are never sent to the device.
             IEnumerable<Parameter> parameters = ((IEnumerable<Parameter>)param).Where(item => !item.IsReadOnly);
-            ReadWriteOperation method = (IEnumerable<Parameter> parameters2) =>
+            ReadWriteOperation method = (IEnumerable<Parameter> processingParameters) =>
             {
                 int diagnostic = 0;
-                foreach (Parameter parameter in parameters2)
+                foreach (Parameter parameter in processingParameters)
                 {
                     if (this.Device.WriteParameter(parameter))
                     {

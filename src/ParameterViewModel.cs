@@ -164,7 +164,7 @@ namespace WpfApplication2
 
         #endregion
 
-        #region MyRegion
+        #region CursorValue
 
         public Cursor CursorValue
         {

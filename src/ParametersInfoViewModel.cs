@@ -30,7 +30,7 @@ namespace WpfApplication2 {
             var group = mainWindow.ViewModel.ParameterList.GetAllParameters().GroupBy(item => item.DestinationType & ~TypeToDestination.Variable);
 
             foreach (var item in group) {
-                TableRow tmpRow = new TableRow();
+                TableRow row = new TableRow();
 
                 String typeDescription = item.Key.ToString();
                 // GetField finds a Description only when the key is a single named member; a
@@ -38,13 +38,13 @@ namespace WpfApplication2 {
                 FieldInfo typeInfo = typeof(TypeToDestination).GetField(typeDescription);
 
                 if (typeInfo != null) {
-                    DescriptionAttribute atribute = (DescriptionAttribute)Attribute.GetCustomAttribute(typeInfo, typeof(DescriptionAttribute));
-                    if (atribute != null) {
-                        typeDescription = atribute.Description;
+                    DescriptionAttribute attribute = (DescriptionAttribute)Attribute.GetCustomAttribute(typeInfo, typeof(DescriptionAttribute));
+                    if (attribute != null) {
+                        typeDescription = attribute.Description;
                     }
                 }
 
-                tmpRow.Cells.Add(new TableCell(new Paragraph(new Run(typeDescription))) {
+                row.Cells.Add(new TableCell(new Paragraph(new Run(typeDescription))) {
                     // Spans all six cells that GenerateRow adds, so the group heading covers the
                     // full row width.
                     ColumnSpan = 6,
@@ -54,7 +54,7 @@ namespace WpfApplication2 {
                     BorderThickness = new Thickness(1, 0, 1, 1),
                     BorderBrush = (Brush)Application.Current.TryFindResource("DarkBrush")
                 });
-                result.Rows.Add(tmpRow);
+                result.Rows.Add(row);
 
                 foreach (Parameter p in item) {
                     result.Rows.Add(GenerateRow(p));
@@ -65,29 +65,29 @@ namespace WpfApplication2 {
         }
 
         private TableRow GenerateRow(Parameter p) {
-            TableRow tmpRow = new TableRow();
+            TableRow row = new TableRow();
 
-            tmpRow.Cells.Add(new TableCell(new Paragraph(new Run(p.Name))) { Style = cellStyle, BorderThickness = new Thickness(1, 0, 1, 1) });
+            row.Cells.Add(new TableCell(new Paragraph(new Run(p.Name))) { Style = cellStyle, BorderThickness = new Thickness(1, 0, 1, 1) });
             // X2 pads to at least two hex digits, so a code of 10 shows as 0x0A.
-            tmpRow.Cells.Add(new TableCell(new Paragraph(new Run("0x" + p.HashCode.ToString("X2")))) { Style = cellStyle, BorderThickness = new Thickness(0, 0, 1, 1) });
-            tmpRow.Cells.Add(new TableCell(new Paragraph(new Run(p.FullName))) { Style = cellStyle, TextAlignment = TextAlignment.Left, BorderThickness = new Thickness(0, 0, 1, 1) });
+            row.Cells.Add(new TableCell(new Paragraph(new Run("0x" + p.HashCode.ToString("X2")))) { Style = cellStyle, BorderThickness = new Thickness(0, 0, 1, 1) });
+            row.Cells.Add(new TableCell(new Paragraph(new Run(p.FullName))) { Style = cellStyle, TextAlignment = TextAlignment.Left, BorderThickness = new Thickness(0, 0, 1, 1) });
 
-            System.Windows.Controls.Image bitmapImage = new System.Windows.Controls.Image();
+            System.Windows.Controls.Image image = new System.Windows.Controls.Image();
             // Writable parameters get a tick image; read-only ones keep an empty Image so the row
             // still has six cells.
             if (!p.IsReadOnly) {
-                bitmapImage.Stretch = Stretch.None;
-                BitmapImage uriSource = new BitmapImage();
-                uriSource.BeginInit();
-                uriSource.UriSource = new Uri(@"pack://application:,,,/Resources/Ok.png", UriKind.RelativeOrAbsolute);
-                uriSource.EndInit();
-                bitmapImage.Source = uriSource;
+                image.Stretch = Stretch.None;
+                BitmapImage tickImage = new BitmapImage();
+                tickImage.BeginInit();
+                tickImage.UriSource = new Uri(@"pack://application:,,,/Resources/Ok.png", UriKind.RelativeOrAbsolute);
+                tickImage.EndInit();
+                image.Source = tickImage;
             }
-            tmpRow.Cells.Add(new TableCell(new BlockUIContainer(bitmapImage)) { Style = cellStyle, TextAlignment = TextAlignment.Center, BorderThickness = new Thickness(0, 0, 1, 1) });
-            tmpRow.Cells.Add(new TableCell(new Paragraph(new Run(GetTypeParameter(p)))) { Style = cellStyle, TextAlignment = TextAlignment.Center, BorderThickness = new Thickness(0, 0, 1, 1) });
-            tmpRow.Cells.Add(new TableCell(new Paragraph(new Run(p.Description))) { Style = cellStyle, TextAlignment = TextAlignment.Left, BorderThickness = new Thickness(0, 0, 1, 1) });
+            row.Cells.Add(new TableCell(new BlockUIContainer(image)) { Style = cellStyle, TextAlignment = TextAlignment.Center, BorderThickness = new Thickness(0, 0, 1, 1) });
+            row.Cells.Add(new TableCell(new Paragraph(new Run(GetTypeParameter(p)))) { Style = cellStyle, TextAlignment = TextAlignment.Center, BorderThickness = new Thickness(0, 0, 1, 1) });
+            row.Cells.Add(new TableCell(new Paragraph(new Run(p.Description))) { Style = cellStyle, TextAlignment = TextAlignment.Left, BorderThickness = new Thickness(0, 0, 1, 1) });
 
-            return tmpRow;
+            return row;
         }
 
         private static String GetTypeParameter(Parameter p) {
@@ -96,8 +96,8 @@ namespace WpfApplication2 {
                 // TypeParameter.
                 return typeof(byte).Name;
             } else {
-                DescriptionAttribute atribute = (DescriptionAttribute)Attribute.GetCustomAttribute(p.TypeParameter, typeof(DescriptionAttribute));
-                return atribute != null ? atribute.Description : p.TypeParameter.Name;
+                DescriptionAttribute attribute = (DescriptionAttribute)Attribute.GetCustomAttribute(p.TypeParameter, typeof(DescriptionAttribute));
+                return attribute != null ? attribute.Description : p.TypeParameter.Name;
             }
         }
     }
