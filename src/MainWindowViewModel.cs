@@ -272,7 +272,7 @@ namespace WpfApplication2
                     this.toolbarButtons = new ObservableCollection<ItemToolbar>(new ItemToolbar[]
                                              {
                                                  new ToolbarButtonEx("../Resources/newFileSmall.png", "../Resources/newFile.png", "Новый", "Создать новый документ", this.CommandNew),                                
-                                                 new ToolbarButtonEx("../Resources/openFile1.png", "../Resources/openFileLarge.png", "Открыть", "Открыть существующий документ", this.CommandOpen),
+                                                 new ToolbarButtonEx("../Resources/openFileSmall.png", "../Resources/openFileLarge.png", "Открыть", "Открыть существующий документ", this.CommandOpen),
                                                  new ToolbarButtonEx("../Resources/save.png", "../Resources/saveLarge.png", "Сохранить", "Сохранить текущие изменения в документе", this.CommandSave),                                                                                               
                                                  new SeparatorEx(),
                                                  new ToolbarButtonEx("../Resources/readingSmall.png", "../Resources/reading.png", "Считать", "Считать все параметры из прибора", this.CommandReading, this.AllParameters),
