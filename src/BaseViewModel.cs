@@ -41,16 +41,14 @@ namespace WpfApplication2 {
         /// renames the event argument.
         /// </summary>
         protected void OnPropertyChanged<T>(Expression<Func<T>> action) {
-            var propertyName = GetPropertyName(action);
-            OnPropertyChanged(propertyName);
+            OnPropertyChanged(GetPropertyName(action));
         }
 
         static string GetPropertyName<T>(Expression<Func<T>> action) {
             // The cast throws InvalidCastException unless the lambda body is a plain member
             // access; a lambda like () => a + b is rejected.
             var expression = (MemberExpression)action.Body;
-            var propertyName = expression.Member.Name;
-            return propertyName;
+            return expression.Member.Name;
         }
 
         private void OnPropertyChanged(string propertyName) {
