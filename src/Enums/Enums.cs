@@ -90,12 +90,12 @@ namespace Enums
     public enum ModeIndicator
     {
         [Description("Горит")]
-        Item_0 = 0,
+        Steady = 0,
         /// <summary>
         /// Blinking is coded as 187, not 1; the device value must match exactly.
         /// </summary>
         [Description("Мигает")]
-        Item_1 = 187
+        Blinking = 187
     }
     /* описание четности представлений вычислений проверки  */
     public enum Parity
@@ -165,11 +165,11 @@ namespace Enums
     public enum StateOperation
     {
         [Description("Ошибок нет")]
-        Value_0 = 0,
+        NoError = 0,
         [Description("Ошибка записи в EEPROM")]
-        Value_1 = 1,
+        EepromWriteError = 1,
         [Description("Ошибка применения параметров")]
-        Value_2 = 2
+        ApplyError = 2
     }
 
     /* Все типы представлений переменных в устройстве */
