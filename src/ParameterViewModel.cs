@@ -330,7 +330,7 @@ namespace WpfApplication2
         }
 
         /// <summary>
-        /// OnDevChanged, OnVerChanged and OnProtocolChanged have no callers in the code shown; they
+        /// OnDevChanged, OnVerChanged and OnProtocolChanged have no direct callers; they
         /// are found by name through parameter.MethodChangedValue in parameter_ValueChanged.
         /// Renaming them or making them public breaks that lookup, because only non-public instance
         /// methods are searched.
